@@ -683,7 +683,7 @@ namespace PelnoMex.Methods.Windows {
             if (chassisType == ChassisTypes.Laptop || chassisType == ChassisTypes.Notebook || chassisType == ChassisTypes.SubNotebook ||
                 chassisType == ChassisTypes.Portable || chassisType == ChassisTypes.Convertible || chassisType == ChassisTypes.Tablet ||
                 chassisType == ChassisTypes.Detachable) {
-                return EnclosureType.Physical;
+                return EnclosureType.Laptop;
             }
 
             return EnclosureType.Virtual;
