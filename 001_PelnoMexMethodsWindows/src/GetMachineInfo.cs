@@ -738,10 +738,14 @@ namespace PelnoMex.Methods.Windows {
                 }
             }
 
+            // Each namespace has its own try: current Windows has no root\SecurityCenter, and its
+            // failure must not stop the read of root\SecurityCenter2.
             try {
-                // Both calls share one try block. If the first namespace throws, the second is
-                // never queried.
                 ReadFromSecurityCenters("root\\SecurityCenter");
+            }
+            catch (Exception) {
+            }
+            try {
                 ReadFromSecurityCenters("root\\SecurityCenter2");
             }
             catch (Exception) {
