@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -155,6 +156,11 @@ namespace PelnoMex.Tests {
             Assert.Equal(new[] { "Account Logon", "Logon/Logoff" }, categories.Select(category => category.Name));
             Assert.Equal("Success, Failure", categories[0].AuditPolicySubCategories.Single(sub => sub.Name == "Credential Validation").Status);
             Assert.Equal(new[] { "Success", "None" }, categories[1].AuditPolicySubCategories.Select(sub => sub.Status));
+        }
+
+        [Fact]
+        public void AuditPolicyReadOfAnUnknownSubcategoryThrows() {
+            Assert.Throws<Win32Exception>(() => new AdvancedAuditPolicyWrapper().GetSystemPolicy(Guid.NewGuid()));
         }
 
         [Fact]
