@@ -360,7 +360,10 @@ namespace PelnoMex.Methods.Windows {
                 else {
                     url += "/api/checkip";
                 }
-                return new StreamReader(WebRequest.Create(url).GetResponse().GetResponseStream()).ReadToEnd();
+                using (WebResponse response = WebRequest.Create(url).GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream())) {
+                    return reader.ReadToEnd();
+                }
             }
             catch {
             }
@@ -394,14 +397,15 @@ namespace PelnoMex.Methods.Windows {
             try {
                 // True when any local-machine root certificate has an issuer containing the
                 // checked text, compared lower-cased. A store that fails to open gives false.
-                X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
-                store.Open(OpenFlags.ReadOnly);
-                var certs = store.Certificates.GetEnumerator();
-                while (certs.MoveNext()) {
-                    var cert = certs.Current;
-                    string name = cert.Issuer;
-                    if (string.IsNullOrEmpty(name) == false && name.ToLower().Contains("intune")) {
-                        return true;
+                using (X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine)) {
+                    store.Open(OpenFlags.ReadOnly);
+                    var certs = store.Certificates.GetEnumerator();
+                    while (certs.MoveNext()) {
+                        var cert = certs.Current;
+                        string name = cert.Issuer;
+                        if (string.IsNullOrEmpty(name) == false && name.ToLower().Contains("intune")) {
+                            return true;
+                        }
                     }
                 }
             }
@@ -432,19 +436,21 @@ namespace PelnoMex.Methods.Windows {
         /// </summary>
         private void GetScreenSaverInfo() {
             try {
-                RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.Users, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-
-                foreach (var user in this.UserInfoItems) {
-                    if (user.IsDisabled == false) {
-                        var sk1 = regKey.OpenSubKey(user.SID + "\\Control Panel\\Desktop");
-                        if (sk1 != null) {
-                            var timeoutText = Convert.ToInt32(sk1.GetValue("ScreenSaveTimeOut", "0"));
-                            var saveActive = Convert.ToInt32(sk1.GetValue("ScreenSaveActive", "0"));
-                            var useSC = Convert.ToInt32(sk1.GetValue("ScreenSaverIsSecure", "0"));
-                            // The product is zero unless the screen saver is both active and
-                            // secure. For example, 1 × 1 × 600 = 600 seconds, but 1 × 0 × 600 = 0.
-                            // A non-numeric value throws and stops the remaining users.
-                            user.ScreenSaveTimeout = saveActive * useSC * timeoutText;
+                using (RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.Users, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32)) {
+                    foreach (var user in this.UserInfoItems) {
+                        if (user.IsDisabled == false) {
+                            using (var sk1 = regKey.OpenSubKey(user.SID + "\\Control Panel\\Desktop")) {
+                                if (sk1 != null) {
+                                    var timeoutText = Convert.ToInt32(sk1.GetValue("ScreenSaveTimeOut", "0"));
+                                    var saveActive = Convert.ToInt32(sk1.GetValue("ScreenSaveActive", "0"));
+                                    var useSC = Convert.ToInt32(sk1.GetValue("ScreenSaverIsSecure", "0"));
+                                    // The product is zero unless the screen saver is both active and
+                                    // secure. For example, 1 × 1 × 600 = 600 seconds, but
+                                    // 1 × 0 × 600 = 0. A non-numeric value throws and stops the
+                                    // remaining users.
+                                    user.ScreenSaveTimeout = saveActive * useSC * timeoutText;
+                                }
+                            }
                         }
                     }
                 }
@@ -473,9 +479,9 @@ namespace PelnoMex.Methods.Windows {
                     foreach (var profile in regProfileList.GetSubKeyNames()) {
                         foreach (var name in regCaches.GetSubKeyNames()) {
                             try {
-                                // Looks up the cache entry whose path uses the profile SID twice.
-                                // Profiles without such an entry are skipped.
-                                var cacheUser = regKey.OpenSubKey(idStoreCacheRK + "\\" + profile + "\\IdentityCache\\" + profile);
+                                // Looks up the profile SID under this cache subkey's identity
+                                // cache. Profiles without such an entry are skipped.
+                                var cacheUser = regKey.OpenSubKey(idStoreCacheRK + "\\" + name + "\\IdentityCache\\" + profile);
                                 if (cacheUser != null) {
                                     var DisplayName = RegistryMethods.GetStringValue(cacheUser, "DisplayName");
                                     var UserName = RegistryMethods.GetStringValue(cacheUser, "UserName");
@@ -483,8 +489,7 @@ namespace PelnoMex.Methods.Windows {
 
                                     if (DisplayName != "") {
                                         // Skips SIDs already added. This keeps one entry per
-                                        // profile even though the lookup repeats for every cache
-                                        // subkey name.
+                                        // profile even when several cache subkeys hold it.
                                         if (this.UserInfoItems.Where(p => p.SID == profile).Any() == false) {
                                             var userInfo = new EndpointUserInfoDto();
                                             userInfo.SID = profile;
@@ -697,9 +702,10 @@ namespace PelnoMex.Methods.Windows {
                 using (ManagementClass moClass = new ManagementClass("Win32_QuickFixEngineering")) {
                     foreach (ManagementObject wmi in moClass.GetInstances()) {
                         // Dates are parsed with the invariant culture. An empty or unparsable
-                        // InstalledOn throws, which ends the scan and keeps the latest date seen
-                        // so far.
-                        DateTime installed = DateTime.Parse(Utility.WmiToString(wmi, "InstalledOn"), System.Globalization.CultureInfo.InvariantCulture);
+                        // InstalledOn is skipped.
+                        if (DateTime.TryParse(Utility.WmiToString(wmi, "InstalledOn"), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime installed) == false) {
+                            continue;
+                        }
                         // if this update was installed later, then make note of it
                         if (installed > latest) {
                             latest = installed;

@@ -37,6 +37,7 @@ namespace PelnoMex.Tests {
                     ["Win32_BIOS"] = new JArray(new JObject { ["SerialNumber"] = "SN-42", ["ReleaseDate"] = "20230115000000.000000+000" }),
                     ["Win32_PnPEntity"] = new JArray(new JObject { ["Service"] = "monitor" }, new JObject { ["Service"] = "Monitor" }, new JObject { ["Service"] = "kbdhid" }),
                     ["Win32_SystemEnclosure"] = new JArray(new JObject { ["ChassisTypes"] = new JArray(40, 10) }),
+                    ["Win32_QuickFixEngineering"] = new JArray(new JObject { ["HotFixId"] = "KB5034441", ["InstalledOn"] = "" }, new JObject { ["HotFixId"] = "KB5035853", ["InstalledOn"] = "3/13/2024" }),
                     ["Win32_Battery"] = new JArray(new JObject { ["Name"] = "Primary", ["Status"] = "OK" }),
                     ["Win32_Service"] = new JArray(new JObject { ["Name"] = "WinDefend", ["DisplayName"] = "Microsoft Defender Antivirus Service", ["State"] = "Running" },
                         new JObject { ["Name"] = "Sense", ["DisplayName"] = "Windows Defender Advanced Threat Protection Service", ["State"] = "Stopped" }),
@@ -85,7 +86,7 @@ namespace PelnoMex.Tests {
                 Registry.Users.CreateSubKey(sid);
                 ListInWindowsCase("Users", "", sid);
             }
-            var carol = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\IdentityStore\\Cache\\" + CarolSid + "\\IdentityCache\\" + CarolSid);
+            var carol = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\IdentityStore\\Cache\\7c9e6679-7425-40de-944b-e07fc1f90ae7\\IdentityCache\\" + CarolSid);
             carol.SetValue("DisplayName", "Carol Cloud");
             carol.SetValue("UserName", "carol@contoso.example");
             carol.SetValue("SAMName", "carol");
@@ -137,6 +138,7 @@ namespace PelnoMex.Tests {
             Assert.Equal(2, machineInfo.MonitorCount);
             Assert.Equal(EnclosureType.Laptop, machineInfo.Enclosure);
             Assert.Equal("203.0.113.9", machineInfo.ExternalIP);
+            Assert.Equal(new DateTime(2024, 3, 13), machineInfo.LastOSUpdate);
 
             Assert.Equal("Contoso AV, Fabrikam AV", machineInfo.Antivirus);
             Assert.True(machineInfo.IsWindowsDefender);
