@@ -287,23 +287,23 @@ namespace PelnoMex.Methods.Windows {
                 // This result is not used by the lookup below.
                 var controlVersion = RegistryMethods.GetStringValue(RegistryHive.LocalMachine, "SYSTEM\\CurrentControlSet\\Services", "CompositionEditionID");
 
-                string Key_Path = "SYSTEM\\CurrentControlSet\\Services";
+                string servicesPath = "SYSTEM\\CurrentControlSet\\Services";
 
-                using (RegistryKey Key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32)) {
-                    RegistryKey registryKeyClasses = Key.OpenSubKey(Key_Path);
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32)) {
+                    RegistryKey servicesKey = baseKey.OpenSubKey(servicesPath);
 
-                    if (registryKeyClasses == null) {
+                    if (servicesKey == null) {
                         return "";
                     }
 
-                    var keyNames = registryKeyClasses.GetSubKeyNames();
+                    var keyNames = servicesKey.GetSubKeyNames();
 
                     foreach (var keyName in keyNames) {
                         // The first service whose name has this prefix and whose ImagePath
                         // contains "&s=" wins. The value runs up to the next '&' or to the end of
                         // the string.
                         if (keyName.StartsWith("ScreenConnect")) {
-                            var connectKey = registryKeyClasses.OpenSubKey(keyName);
+                            var connectKey = servicesKey.OpenSubKey(keyName);
                             // Throws when ImagePath is missing. The outer catch then returns ""
                             // without checking the remaining services.
                             var value = connectKey.GetValue("ImagePath").ToString();
@@ -439,16 +439,16 @@ namespace PelnoMex.Methods.Windows {
                 using (RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.Users, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32)) {
                     foreach (var user in this.UserInfoItems) {
                         if (user.IsDisabled == false) {
-                            using (var sk1 = regKey.OpenSubKey(user.SID + "\\Control Panel\\Desktop")) {
-                                if (sk1 != null) {
-                                    var timeoutText = Convert.ToInt32(sk1.GetValue("ScreenSaveTimeOut", "0"));
-                                    var saveActive = Convert.ToInt32(sk1.GetValue("ScreenSaveActive", "0"));
-                                    var useSC = Convert.ToInt32(sk1.GetValue("ScreenSaverIsSecure", "0"));
+                            using (var desktopKey = regKey.OpenSubKey(user.SID + "\\Control Panel\\Desktop")) {
+                                if (desktopKey != null) {
+                                    var timeout = Convert.ToInt32(desktopKey.GetValue("ScreenSaveTimeOut", "0"));
+                                    var saveActive = Convert.ToInt32(desktopKey.GetValue("ScreenSaveActive", "0"));
+                                    var isSecure = Convert.ToInt32(desktopKey.GetValue("ScreenSaverIsSecure", "0"));
                                     // The product is zero unless the screen saver is both active and
                                     // secure. For example, 1 × 1 × 600 = 600 seconds, but
                                     // 1 × 0 × 600 = 0. A non-numeric value throws and stops the
                                     // remaining users.
-                                    user.ScreenSaveTimeout = saveActive * useSC * timeoutText;
+                                    user.ScreenSaveTimeout = saveActive * isSecure * timeout;
                                 }
                             }
                         }
@@ -483,11 +483,11 @@ namespace PelnoMex.Methods.Windows {
                                 // cache. Profiles without such an entry are skipped.
                                 var cacheUser = regKey.OpenSubKey(idStoreCacheRK + "\\" + name + "\\IdentityCache\\" + profile);
                                 if (cacheUser != null) {
-                                    var DisplayName = RegistryMethods.GetStringValue(cacheUser, "DisplayName");
-                                    var UserName = RegistryMethods.GetStringValue(cacheUser, "UserName");
-                                    var SAMName = RegistryMethods.GetStringValue(cacheUser, "SAMName");
+                                    var displayName = RegistryMethods.GetStringValue(cacheUser, "DisplayName");
+                                    var userName = RegistryMethods.GetStringValue(cacheUser, "UserName");
+                                    var samName = RegistryMethods.GetStringValue(cacheUser, "SAMName");
 
-                                    if (DisplayName != "") {
+                                    if (displayName != "") {
                                         // Skips SIDs already added. This keeps one entry per
                                         // profile even when several cache subkeys hold it.
                                         if (this.UserInfoItems.Where(p => p.SID == profile).Any() == false) {
@@ -495,9 +495,9 @@ namespace PelnoMex.Methods.Windows {
                                             userInfo.SID = profile;
                                             userInfo.Domain = "AzureAD";
                                             userInfo.IsAzureAD = true;
-                                            userInfo.Caption = UserName;
-                                            userInfo.SAMName = SAMName;
-                                            userInfo.FullName = DisplayName;
+                                            userInfo.Caption = userName;
+                                            userInfo.SAMName = samName;
+                                            userInfo.FullName = displayName;
                                             userInfo.IsRegistryAvailable = RegistryMethods.IsUserRegistryDataLoaded(userInfo.SID);
                                             this.UserInfoItems.Add(userInfo);
                                         }
@@ -524,19 +524,19 @@ namespace PelnoMex.Methods.Windows {
                     sb.Append("'");
                     sb.Append("\"");
                     using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new System.Management.SelectQuery("Win32_GroupUser", sb.ToString()))) {
-                        var sIDs = new List<string>();
+                        var adminNames = new List<string>();
                         foreach (ManagementBaseObject groupUser in searcher.Get()) {
-                            var mgtObject = new ManagementPath(Utility.WmiToString((ManagementObject)groupUser, "PartComponent"));
-                            var path = mgtObject.RelativePath.Split(',');
+                            var partPath = new ManagementPath(Utility.WmiToString((ManagementObject)groupUser, "PartComponent"));
+                            var path = partPath.RelativePath.Split(',');
                             // Each PartComponent relative path looks like
                             // Win32_UserAccount.Domain="X",Name="Y". This takes the text after '='
                             // in the second part and strips the quotes, leaving the bare account
                             // name.
-                            sIDs.Add(path[1].Substring(path[1].IndexOf("=") + 1).Replace('"', ' ').Trim());
+                            adminNames.Add(path[1].Substring(path[1].IndexOf("=") + 1).Replace('"', ' ').Trim());
                         }
 
                         foreach (var item in this.UserInfoItems) {
-                            foreach (var admin in sIDs) {
+                            foreach (var admin in adminNames) {
                                 // Members are matched on SAMName only, so this pass can only flag
                                 // users from the identity cache.
                                 if (admin == item.SAMName) {
@@ -729,15 +729,15 @@ namespace PelnoMex.Methods.Windows {
             // Appends to the enclosing antivirus string, so results from both namespaces are
             // joined with ", ". The return value is not used.
             string ReadFromSecurityCenters(string scope) {
-                using (ManagementObjectSearcher av = new System.Management.ManagementObjectSearcher(scope, "SELECT * FROM AntiVirusProduct")) {
-                    foreach (ManagementObject ave in av.Get().Cast<ManagementObject>()) {
-                        var virus = Utility.WmiToString(ave, "displayName");
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, "SELECT * FROM AntiVirusProduct")) {
+                    foreach (ManagementObject product in searcher.Get()) {
+                        var productName = Utility.WmiToString(product, "displayName");
 
-                        if (string.IsNullOrEmpty(virus) == false) {
+                        if (string.IsNullOrEmpty(productName) == false) {
                             if (string.IsNullOrEmpty(antivirus) == false) {
                                 antivirus += ", ";
                             }
-                            antivirus += virus.ToString();
+                            antivirus += productName;
                         }
                     }
                     return antivirus;
@@ -789,14 +789,14 @@ namespace PelnoMex.Methods.Windows {
             return isWDRunning;
         }
         private bool GetWindowsDefenderAdvancedStatus() {
-            bool isWDRunning = false;
+            bool isAtpRunning = false;
             try {
                 foreach (var sc in ServiceController.GetServices()) {
                     if (sc.Status == ServiceControllerStatus.Running) {
                         // Matches the service name case-insensitively, or a display name
                         // containing the advanced-threat-protection text.
                         if (sc.ServiceName.ToLower() == "sense" || sc.DisplayName.ToLower().Contains("windows defender advanced threat protection")) {
-                            isWDRunning = true;
+                            isAtpRunning = true;
                             break;
                         }
                     }
@@ -805,7 +805,7 @@ namespace PelnoMex.Methods.Windows {
             catch {
             }
 
-            return isWDRunning;
+            return isAtpRunning;
         }
 
         private string GetCPU() {
