@@ -284,9 +284,6 @@ namespace PelnoMex.Methods.Windows {
 
         private string GetScreenConnectId() {
             try {
-                // This result is not used by the lookup below.
-                var controlVersion = RegistryMethods.GetStringValue(RegistryHive.LocalMachine, "SYSTEM\\CurrentControlSet\\Services", "CompositionEditionID");
-
                 string servicesPath = "SYSTEM\\CurrentControlSet\\Services";
 
                 using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32)) {
@@ -384,8 +381,7 @@ namespace PelnoMex.Methods.Windows {
                 // Counts PnP devices served by the monitor driver. On any failure it reports 1
                 // rather than 0.
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity where service=\"monitor\"")) {
-                    var results = searcher.Get();
-                    return results.Count;
+                    return searcher.Get().Count;
                 }
             }
             catch {
@@ -523,10 +519,10 @@ namespace PelnoMex.Methods.Windows {
                     sb.Append("Administrators");
                     sb.Append("'");
                     sb.Append("\"");
-                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new System.Management.SelectQuery("Win32_GroupUser", sb.ToString()))) {
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new SelectQuery("Win32_GroupUser", sb.ToString()))) {
                         var adminNames = new List<string>();
-                        foreach (ManagementBaseObject groupUser in searcher.Get()) {
-                            var partPath = new ManagementPath(Utility.WmiToString((ManagementObject)groupUser, "PartComponent"));
+                        foreach (ManagementObject groupUser in searcher.Get()) {
+                            var partPath = new ManagementPath(Utility.WmiToString(groupUser, "PartComponent"));
                             var path = partPath.RelativePath.Split(',');
                             // Each PartComponent relative path looks like
                             // Win32_UserAccount.Domain="X",Name="Y". This takes the text after '='
@@ -659,15 +655,14 @@ namespace PelnoMex.Methods.Windows {
             try {
                 using (ManagementClass moEnclosure = new ManagementClass("Win32_SystemEnclosure")) {
                     foreach (ManagementBaseObject instance in moEnclosure.GetInstances()) {
-                        var moData = (ManagementObject)instance;
-                        ushort[] chassisTypes = (ushort[])moData["ChassisTypes"];
+                        ushort[] chassisTypes = (ushort[])instance["ChassisTypes"];
 
                         foreach (var type in chassisTypes) {
-                            int i = int.Parse(type.ToString());
+                            int i = type;
 
                             // Only values from 1 to 36 map to the enum. The first value in range
                             // is used, and anything else falls back to Unknown.
-                            if (i > 0 && i <= 36) {
+                            if (i > 0 && i <= (int)ChassisTypes.StickPC) {
                                 return (ChassisTypes)i;
                             }
                         }
@@ -703,14 +698,12 @@ namespace PelnoMex.Methods.Windows {
                     foreach (ManagementObject wmi in moClass.GetInstances()) {
                         // Dates are parsed with the invariant culture. An empty or unparsable
                         // InstalledOn is skipped.
-                        if (DateTime.TryParse(Utility.WmiToString(wmi, "InstalledOn"), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime installed) == false) {
+                        if (DateTime.TryParse(Utility.WmiToString(wmi, "InstalledOn"), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime installed) == false) {
                             continue;
                         }
                         // if this update was installed later, then make note of it
                         if (installed > latest) {
                             latest = installed;
-                            var hotfix = Utility.WmiToString(wmi, "HotFixId");
-                            var caption = Utility.WmiToString(wmi, "Caption");
                         }
                     }
                 }
